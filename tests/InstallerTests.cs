@@ -126,4 +126,57 @@ public class InstallerTests : IDisposable
         Assert.Equal(Settings(Feb + ".1031"), File.ReadAllLines(Path.Combine(Setup(1031), "UninstallFEB.txt")));
         Assert.False(Directory.Exists(Setup(1033)));
     }
+
+    [Fact]
+    public void AFailedInstallRollsBackAndShowsTheErrorLog()
+    {
+        SetUp(1033, Feb + ".1033");
+        string before = File.ReadAllText(HelpRegistry);
+        File.Delete(Path.Combine(Docs(1033), "dv_jlca.hxi"));
+
+        string output = InstallUtil();
+
+        Assert.Equal(before, File.ReadAllText(HelpRegistry));
+        Assert.Equal(new[] { "SetupErrors.log" }, Directory.GetFiles(Setup(1033)).Select(Path.GetFileName));
+        string log = File.ReadAllText(Path.Combine(Setup(1033), "SetupErrors.log"));
+        Assert.Contains(Path.Combine(Docs(1033), "dv_jlca.hxi"), log);
+        Assert.Contains(log, output);
+    }
+
+    [Fact]
+    public void ABaseCollectionNotRegisteredForTheLocaleIsSkipped()
+    {
+        SetUp(1033, Feb + ".1031", Apr + ".1033");
+        string feb = File.ReadAllLines(HelpRegistry)[0];
+
+        InstallUtil();
+
+        Assert.Equal(feb, File.ReadAllLines(HelpRegistry)[0]);
+        Assert.Equal(Path.Combine(Docs(1033), "dv_jlca.hxs"), Registered(Apr + ".1033")[3]);
+        Assert.Equal(new[] { "UninstallAPR.txt" }, Directory.GetFiles(Setup(1033)).Select(Path.GetFileName));
+    }
+
+    [Theory]
+    [InlineData("a line out of order")]
+    [InlineData("a path to a file that is gone")]
+    public void AnUninstallWhoseSettingsNoLongerReadRightRegistersNothingBack(string fault)
+    {
+        SetUp(1033, Feb + ".1033");
+        InstallUtil();
+        string settings = Path.Combine(Setup(1033), "UninstallFEB.txt");
+        if (fault == "a line out of order")
+        {
+            File.WriteAllLines(settings, File.ReadAllLines(settings).Reverse());
+        }
+        else
+        {
+            File.Delete(Original(Feb + ".1033", ".hxs"));
+        }
+        string installed = File.ReadAllText(HelpRegistry);
+
+        InstallUtil("/u");
+
+        Assert.Equal(installed, File.ReadAllText(HelpRegistry));
+        Assert.True(File.Exists(settings));
+    }
 }
