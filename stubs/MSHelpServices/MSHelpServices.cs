@@ -83,7 +83,7 @@ namespace MSHelpServices
             NamespaceList namespaces = new NamespaceList();
             foreach (string[] title in RegistryFile.Read())
             {
-                Namespace found = (Namespace)namespaces.Find(n => SameName(n.Name, title[0]));
+                Namespace found = (Namespace)namespaces.Find(n => RegistryFile.SameName(n.Name, title[0]));
                 if (found == null)
                 {
                     found = new Namespace(title[0]);
@@ -92,11 +92,6 @@ namespace MSHelpServices
                 found.Titles.Add(new Title(title));
             }
             return namespaces;
-        }
-
-        internal static bool SameName(string a, string b)
-        {
-            return String.Equals(a, b, StringComparison.OrdinalIgnoreCase);
         }
     }
 
@@ -120,12 +115,12 @@ namespace MSHelpServices
             string bstrIndexFile, string bstrQueryFile, string bstrAttrIndexFile,
             int hxsMediaLoc, int hxqMediaLoc, int hxrMediaLoc, int hxiMediaLoc)
         {
-            if (!pending.Exists(t => HxRegistryWalker.SameName(t[0], bstrNamespace)))
+            if (!pending.Exists(t => RegistryFile.SameName(t[0], bstrNamespace)))
             {
                 throw new ArgumentException("The help collection " + bstrNamespace + " is not registered.");
             }
             string[] title = { bstrNamespace, bstrId, langId.ToString(), bstrTitleFile, bstrIndexFile, bstrQueryFile, bstrAttrIndexFile };
-            int i = pending.FindIndex(t => HxRegistryWalker.SameName(t[0], bstrNamespace) && HxRegistryWalker.SameName(t[1], bstrId));
+            int i = pending.FindIndex(t => RegistryFile.SameName(t[0], bstrNamespace) && RegistryFile.SameName(t[1], bstrId));
             if (i >= 0)
             {
                 pending[i] = title;
@@ -166,6 +161,11 @@ namespace MSHelpServices
                 }
             }
             return titles;
+        }
+
+        internal static bool SameName(string a, string b)
+        {
+            return String.Equals(a, b, StringComparison.OrdinalIgnoreCase);
         }
     }
 
