@@ -131,6 +131,8 @@ namespace JLCA20HelpRegistration
                         SETTINGS_FILE_2003FEB, BASE_HELP_COLLECTION_2003FEB,
                         "dv_jlca", locale))
                     {
+                        // A rollback undoes only the settings files that this install wrote.
+                        e.SavedState.Add(SETTINGS_FILE_2003FEB, true);
                         // The same .hxs and .hxi files from the per-locale documentation folder
                         // are used for both collections.
                         if (false == RegisterHelp(BASE_HELP_COLLECTION_2003FEB,
@@ -159,6 +161,8 @@ namespace JLCA20HelpRegistration
                         SETTINGS_FILE_2003APR, BASE_HELP_COLLECTION_2003APR,
                         "dv_jlca", locale))
                     {
+                        // A rollback undoes only the settings files that this install wrote.
+                        e.SavedState.Add(SETTINGS_FILE_2003APR, true);
                         // Now add the help files for 2003APR MSDN
                         if (false == RegisterHelp(BASE_HELP_COLLECTION_2003APR,
                             "dv_jlca",
@@ -181,6 +185,7 @@ namespace JLCA20HelpRegistration
             catch (System.Exception ex)
             {
                 LogException("JLCA20_AfterInstall", ex);
+                fFatalErrorOccurred = true;
             }
             finally
             {
@@ -272,9 +277,11 @@ namespace JLCA20HelpRegistration
                 System.Threading.Thread.CurrentThread.CurrentCulture =
                     new CultureInfo(locale);
 
-                // Only collections that have a settings file are processed. The file was written
-                // during install and holds the exact paths that were registered.
-                if (Is2003FEBMSDNUninstallFilePresent())
+                // Only collections that have a settings file are processed, in a rollback only
+                // those whose file this install wrote. The file was written during install and
+                // holds the exact paths that were registered.
+                if (Is2003FEBMSDNUninstallFilePresent()
+                    && (!fRollback || SavedState.Contains(SETTINGS_FILE_2003FEB)))
                 {
                     // The outputs are cleared before each collection so paths from the other
                     // collection cannot leak in.
@@ -318,7 +325,8 @@ namespace JLCA20HelpRegistration
                     }
                 }
 
-                if (Is2003APRMSDNUninstallFilePresent())
+                if (Is2003APRMSDNUninstallFilePresent()
+                    && (!fRollback || SavedState.Contains(SETTINGS_FILE_2003APR)))
                 {
                     hxsTitleFile = "";
                     hxiIndexFile = "";
@@ -1189,8 +1197,9 @@ namespace JLCA20HelpRegistration
                 else
                 {
                     // The locale comes from HKEY_CURRENT_USER as a string and is parsed. A missing
-                    // value or non-numeric text makes Int32.Parse throw. The catch below logs it,
-                    // and the finally block then replaces the unset or invalid value with 1033.
+                    // value or non-numeric text makes Int32.Parse throw. The catch below replaces
+                    // the unset value with 1033 before it logs, as the log folder is named after
+                    // the locale.
                     key = Registry.CurrentUser.OpenSubKey(KEY_JLCA20, false);
 
                     if (key != null)
@@ -1215,6 +1224,10 @@ namespace JLCA20HelpRegistration
             }
             catch(System.Exception e)
             {
+                if (s_Locale <= 0)
+                {
+                    s_Locale = 1033;
+                }
                 LogException("GetLocale", e);
             }
 
@@ -1227,6 +1240,12 @@ namespace JLCA20HelpRegistration
                 {
                     // No valid locale could be determined - use the default.
                     s_Locale = 1033;
+                }
+                // The key is closed again here, as Parse can throw before the first Close.
+                if (key != null)
+                {
+                    key.Close();
+                    key = null;
                 }
             }
 

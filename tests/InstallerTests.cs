@@ -9,6 +9,7 @@ using Xunit;
 public class InstallerTests : IDisposable
 {
     const string Feb = "MS.MSDNQTR.2003FEB", Apr = "MS.MSDNQTR.2003APR";
+    const string UserKey = "home/.mono/registry/CurrentUser/software/microsoft/visualstudio/7.1/javalanguageconversionassistant2.0";
 
     static readonly string Build = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..",
         "src", "bin", new DirectoryInfo(AppContext.BaseDirectory).Parent.Name, "net48"));
@@ -28,8 +29,7 @@ public class InstallerTests : IDisposable
     void SetUp(int locale, params string[] collections)
     {
         WriteValue("registry/LocalMachine/software/microsoft/visualstudio/7.1/setup/vs", "ProductDir", Product);
-        WriteValue("home/.mono/registry/CurrentUser/software/microsoft/visualstudio/7.1/javalanguageconversionassistant2.0",
-            "MSDNHelpLocale", locale.ToString());
+        WriteValue(UserKey, "MSDNHelpLocale", locale.ToString());
         Directory.CreateDirectory(Docs(locale));
         File.WriteAllText(Path.Combine(Docs(locale), "dv_jlca.hxs"), "");
         File.WriteAllText(Path.Combine(Docs(locale), "dv_jlca.hxi"), "");
@@ -127,19 +127,41 @@ public class InstallerTests : IDisposable
         Assert.False(Directory.Exists(Setup(1033)));
     }
 
-    [Fact]
-    public void AFailedInstallRollsBackAndShowsTheErrorLog()
+    // The rollback puts back only what the failed install replaced, and the log shows the cause.
+    [Theory]
+    [InlineData("the documentation lacks dv_jlca.hxi")]
+    [InlineData("the documentation lacks dv_jlca.hxi and the locale value is no number")]
+    [InlineData("the help is installed already")]
+    public void AFailedInstallRollsBackAndShowsTheErrorLog(string fault)
     {
         SetUp(1033, Feb + ".1033");
+        string settings = Path.Combine(Setup(1033), "UninstallFEB.txt"), cause = settings;
+        if (fault == "the help is installed already")
+        {
+            InstallUtil();
+        }
+        else
+        {
+            cause = Path.Combine(Docs(1033), "dv_jlca.hxi");
+            File.Delete(cause);
+            if (fault.EndsWith("no number"))
+            {
+                WriteValue(UserKey, "MSDNHelpLocale", "none");
+            }
+        }
         string before = File.ReadAllText(HelpRegistry);
-        File.Delete(Path.Combine(Docs(1033), "dv_jlca.hxi"));
 
         string output = InstallUtil();
 
         Assert.Equal(before, File.ReadAllText(HelpRegistry));
-        Assert.Equal(new[] { "SetupErrors.log" }, Directory.GetFiles(Setup(1033)).Select(Path.GetFileName));
+        Assert.Equal(cause == settings ? new[] { "SetupErrors.log", "UninstallFEB.txt" } : new[] { "SetupErrors.log" },
+            Directory.GetFiles(Setup(1033)).Select(Path.GetFileName).Order());
+        if (cause == settings)
+        {
+            Assert.Equal(Settings(Feb + ".1033"), File.ReadAllLines(settings));
+        }
         string log = File.ReadAllText(Path.Combine(Setup(1033), "SetupErrors.log"));
-        Assert.Contains(Path.Combine(Docs(1033), "dv_jlca.hxi"), log);
+        Assert.Contains(cause, log);
         Assert.Contains(log, output);
     }
 
