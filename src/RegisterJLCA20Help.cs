@@ -761,7 +761,7 @@ namespace JLCA20HelpRegistration
             }
             if (locale <= 0)
             {
-                LogError("GetRegisteredHelpFiles", LoadString("ID_INVALID_LOCALE", @"HKEY_CURRENT_USER\SOFTWARE\Microsoft\VisualStudio\7.1\JavaLanguageConversionAssistant2.0", "MSDNHelpLocale"), false);
+                LogError("GetRegisteredHelpFiles", LoadString("ID_INVALID_LOCALE", @"HKEY_CURRENT_USER\SOFTWARE\Microsoft\VisualStudio\7.1\JavaLanguageConversionAssistant2.0", KEY_VALUE_MSDN_HELP_LOCALE), false);
                 return false;
             }
 
@@ -904,7 +904,7 @@ namespace JLCA20HelpRegistration
                 LogError("RegisterHelp",
                     LoadString("ID_INVALID_LOCALE",
                         @"HKEY_CURRENT_USER\SOFTWARE\Microsoft\VisualStudio\7.1\JavaLanguageConversionAssistant2.0",
-                        "MSDNHelpLocale"),
+                        KEY_VALUE_MSDN_HELP_LOCALE),
                     false);
                 return false;
             }
@@ -1154,9 +1154,9 @@ namespace JLCA20HelpRegistration
             // persists with the installer state.
             if (s_Locale >= 0)
             {
-                if (!SavedState.Contains(KEY_VALUE_MSDN_HELP_LOCALE))
+                if (!SavedState.Contains(DICT_VALUE_MSDN_HELP_LOCALE))
                 {
-                    SavedState.Add(KEY_VALUE_MSDN_HELP_LOCALE, s_Locale);
+                    SavedState.Add(DICT_VALUE_MSDN_HELP_LOCALE, s_Locale);
                 }
                 return s_Locale;
             }
@@ -1210,7 +1210,7 @@ namespace JLCA20HelpRegistration
                         {
                             // The locale is stored in the saved state so that a later uninstall or
                             // rollback reads it back from there instead of from the registry.
-                            SavedState.Add(KEY_VALUE_MSDN_HELP_LOCALE, s_Locale);
+                            SavedState.Add(DICT_VALUE_MSDN_HELP_LOCALE, s_Locale);
                         }
                     }
                     else
