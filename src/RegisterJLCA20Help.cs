@@ -887,7 +887,7 @@ namespace JLCA20HelpRegistration
             string                      LanguageSpecificHelpCollection = null;
             MSHelpServices.IHxRegisterSession
                                         hxRegSession = null;
-            MSHelpServices.IHxRegister  IHxRegister = null;
+            MSHelpServices.IHxRegister  hxRegister = null;
             bool                        fTransactionStarted = false;
 
             LanguageSpecificHelpCollection = BaseHelpCollection + "." + locale.ToString();
@@ -1041,9 +1041,9 @@ namespace JLCA20HelpRegistration
                 hxRegSession.CreateTransaction("");
                 fTransactionStarted = true;
 
-                IHxRegister = (MSHelpServices.IHxRegister)(hxRegSession.GetRegistrationObject(
+                hxRegister = (MSHelpServices.IHxRegister)(hxRegSession.GetRegistrationObject(
                     MSHelpServices.HxRegisterSession_InterfaceType.HxRegisterSession_IHxRegister));
-                if (IHxRegister == null)
+                if (hxRegister == null)
                 {
                     // Returning here leaves fTransactionStarted true, so the finally block still
                     // reverts the open transaction.
@@ -1051,7 +1051,7 @@ namespace JLCA20HelpRegistration
                 }
 
                 // Register the help file!
-                IHxRegister.RegisterHelpFileSet(
+                hxRegister.RegisterHelpFileSet(
                     LanguageSpecificHelpCollection,
                     HelpEntry,
                     locale,
