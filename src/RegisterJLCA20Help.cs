@@ -633,7 +633,7 @@ namespace JLCA20HelpRegistration
             bool        fCriticalSetting
             )
         {
-            string[]    settingsString = new string[2];
+            string[]    settingsString = null;
             string      line = null;
             string      SettingNameFromFile = null;
             string      SettingValueFromFile = null;
@@ -665,12 +665,12 @@ namespace JLCA20HelpRegistration
                 // not looked up by name, and the order of calls in GetHelpSettings must match the
                 // order in which SaveHelpSettings writes them.
                 line = streamSettingsFile.ReadLine();
-                char[] aString = { '=' };
+                char[] separator = { '=' };
                 // Splitting into at most two parts keeps any later '=' inside the value. For
                 // example, "hxsTitleFile=C:\a=b.hxs" yields the value "C:\a=b.hxs". A line with no
                 // '=' has no second element, so reading it throws, and the catch returns false.
                 // The same happens at end of file, when ReadLine returns null.
-                settingsString = line.Split(aString, 2);
+                settingsString = line.Split(separator, 2);
                 SettingNameFromFile = settingsString[0];
                 if (SettingNameFromFile == null || SettingNameFromFile.Length == 0)
                 {
