@@ -1095,8 +1095,7 @@ namespace JLCA20HelpRegistration
                 {
                     // Resources are found through this type's full name, so renaming the namespace
                     // or class breaks every message.
-                    Type t = Type.GetType("JLCA20HelpRegistration.RegisterJLCA20Help");
-                    resManager = new ResourceManager(t);
+                    resManager = new ResourceManager(Type.GetType("JLCA20HelpRegistration.RegisterJLCA20Help"));
                 }
 
                 str = resManager.GetString(id);
