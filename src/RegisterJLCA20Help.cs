@@ -817,7 +817,7 @@ namespace JLCA20HelpRegistration
                 }
 
                 // For 2003 FEB release, there is only one HelpFile, but for future releases
-                // there '= will be multiple help files that we'll need to list through to
+                // there will be multiple help files that we'll need to list through to
                 // pick out the specific title files we want to uninstall.
                 // We list the possible set of files from the most specific file to the least
                 // specific file - most of the time each enum of this list should be enough to
