@@ -135,8 +135,9 @@ public class InstallerTests : IDisposable
     public void AFailedInstallRollsBackAndShowsTheErrorLog(string fault)
     {
         SetUp(1033, Feb + ".1033");
+        bool installedAlready = fault == "the help is installed already";
         string settings = Path.Combine(Setup(1033), "UninstallFEB.txt"), cause = settings;
-        if (fault == "the help is installed already")
+        if (installedAlready)
         {
             InstallUtil();
         }
@@ -154,9 +155,9 @@ public class InstallerTests : IDisposable
         string output = InstallUtil();
 
         Assert.Equal(before, File.ReadAllText(HelpRegistry));
-        Assert.Equal(cause == settings ? new[] { "SetupErrors.log", "UninstallFEB.txt" } : new[] { "SetupErrors.log" },
+        Assert.Equal(installedAlready ? new[] { "SetupErrors.log", "UninstallFEB.txt" } : new[] { "SetupErrors.log" },
             Directory.GetFiles(Setup(1033)).Select(Path.GetFileName).Order());
-        if (cause == settings)
+        if (installedAlready)
         {
             Assert.Equal(Settings(Feb + ".1033"), File.ReadAllLines(settings));
         }
